@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
@@ -29,6 +30,7 @@ namespace I2CS.Tests
             {
                 Application.Idle -= idle;
                 Form = Application.OpenForms[Application.OpenForms.Count - 1];
+                Keep(Form);
                 try
                 {
                     (act ?? (p => p.Read()))(this);
@@ -43,7 +45,19 @@ namespace I2CS.Tests
             if (failed != null) ExceptionDispatchInfo.Capture(failed).Throw();
         }
 
-        public T Get<T>(string name) where T : Control { return (T)Form.Controls.Find(name, true)[0]; }
+        // The panel's controls by name, kept as they leave the form when Show disposes it.
+        private readonly Dictionary<string, Control> Controls = new Dictionary<string, Control>();
+
+        private void Keep(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                Controls[c.Name] = c;
+                Keep(c);
+            }
+        }
+
+        public T Get<T>(string name) where T : Control { return (T)Controls[name]; }
 
         public void Read() { Get<Button>("btnReadCh0").PerformClick(); }
     }

@@ -13,6 +13,7 @@ namespace CurrentMonitor_I2CS
             dlg.Attach(com);
             // Modal, so Show returns only after the dialog closes.
             dlg.ShowDialog();
+            dlg.Dispose();
 
         }
     }

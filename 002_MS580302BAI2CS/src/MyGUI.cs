@@ -15,6 +15,7 @@ namespace MS5803_02BA_I2CS
             frmI2CS GUI = new frmI2CS();
             GUI.Attach(com);
             GUI.ShowDialog();
+            GUI.Dispose();
         }
     }
 }

@@ -107,12 +107,14 @@ namespace MS5803_02BA_I2CS
                     if (rBytes.Length == 3)
                     {
                         // Assembles a 24-bit big-endian ADC result. For example, 0x12 0x34 0x56
-                        // gives 1193046. If the reply is null or not three bytes, D1 stays 0 and
-                        // the calculation still runs.
+                        // gives 1193046. A null reply or one that is not three bytes throws, and
+                        // the banner shows.
                         D1 = (rBytes[0] * 0x10000) + (rBytes[1] * 0x100) + rBytes[2];
                     }
+                    else throw new Exception("Short reply");
 
                 }
+                else throw new Exception("No reply");
 
 
                 //Convert temperature
@@ -126,8 +128,10 @@ namespace MS5803_02BA_I2CS
                     {
                         D2 = (rBytes[0] * 0x10000) + (rBytes[1] * 0x100) + rBytes[2];
                     }
+                    else throw new Exception("Short reply");
 
                 }
+                else throw new Exception("No reply");
 
 
                 //read calibration values
@@ -138,12 +142,14 @@ namespace MS5803_02BA_I2CS
                 {
                     if (rBytes.Length == 2)
                     {
-                        // Calibration words are 16-bit big-endian. A missing or short reply leaves
-                        // the coefficient at 0 without raising an error.
+                        // Calibration words are 16-bit big-endian. A missing or short reply throws,
+                        // as the ADC results do.
                         SENST1 = (rBytes[0] * 0x100) + rBytes[1];
                     }
+                    else throw new Exception("Short reply");
 
                 }
+                else throw new Exception("No reply");
 
                 //C2
                 rBytes = CommObj.Send(new byte[] { Address, 0xA4 }, 2);
@@ -153,8 +159,10 @@ namespace MS5803_02BA_I2CS
                     {
                         OFFT1 = (rBytes[0] * 0x100) + rBytes[1];
                     }
+                    else throw new Exception("Short reply");
 
                 }
+                else throw new Exception("No reply");
 
                 //C3
                 rBytes = CommObj.Send(new byte[] { Address, 0xA6 }, 2);
@@ -164,7 +172,9 @@ namespace MS5803_02BA_I2CS
                     {
                         TCS = (rBytes[0] * 0x100) + rBytes[1];
                     }
+                    else throw new Exception("Short reply");
                 }
+                else throw new Exception("No reply");
 
                 //C4
                 rBytes = CommObj.Send(new byte[] { Address, 0xA8 }, 2);
@@ -174,7 +184,9 @@ namespace MS5803_02BA_I2CS
                     {
                         TCO = (rBytes[0] * 0x100) + rBytes[1];
                     }
+                    else throw new Exception("Short reply");
                 }
+                else throw new Exception("No reply");
 
                 //C5
                 rBytes = CommObj.Send(new byte[] { Address, 0xAA }, 2);
@@ -184,8 +196,10 @@ namespace MS5803_02BA_I2CS
                     {
                         TREF = (rBytes[0] * 0x100) + rBytes[1];
                     }
+                    else throw new Exception("Short reply");
 
                 }
+                else throw new Exception("No reply");
 
                 //C6
                 rBytes = CommObj.Send(new byte[] { Address, 0xAC }, 2);
@@ -195,8 +209,10 @@ namespace MS5803_02BA_I2CS
                     {
                         TEMPSENS = (rBytes[0] * 0x100) + rBytes[1];
                     }
+                    else throw new Exception("Short reply");
 
                 }
+                else throw new Exception("No reply");
 
                 //calculate 1st order pressure and temperature (MS5803 1st order algorithm)
                 double tdT = (D2 - (TREF * 0x100));

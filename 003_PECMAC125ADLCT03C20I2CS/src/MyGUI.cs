@@ -10,6 +10,7 @@ namespace PECMAC125A_DLCT03C20_I2CS
             f.Attach(com);
             // Blocks until closed; link attached first so the dialog can use it.
             f.ShowDialog();
+            f.Dispose();
         }
     }
 }
