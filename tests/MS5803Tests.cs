@@ -54,9 +54,8 @@ namespace I2CS.Tests
         [Fact]
         public void ShortReplyShowsTheBanner()
         {
-            // D1 two bytes long: no pressure is worked out from a D1 of 0.
-            Link link = new Link(118, new[] { "5F 17", "7F FA E4", "B5 24", "AB CD", "71 83", "6C C2", "7B 41", "6E 05" });
-            Panel panel = new Panel(new MyGUI(), link);
+            // D2 two bytes long: nothing is worked out from a D2 of 0.
+            Panel panel = new Panel(new MyGUI(), Device("7F FA"));
 
             Assert.True(panel.ErrorShown);
             Assert.Equal("---", panel.Get<Label>("lbP").Text);
