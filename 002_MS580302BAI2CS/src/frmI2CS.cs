@@ -215,15 +215,12 @@ namespace MS5803_02BA_I2CS
                 else throw new Exception("No reply");
 
                 //calculate 1st order pressure and temperature (MS5803 1st order algorithm)
-                double tdT = (D2 - (TREF * 0x100));
-                dT = tdT;
-                double pTEMP = 2000 + ((tdT * TEMPSENS) / (Math.Pow(2, 23)));
+                dT = (D2 - (TREF * 0x100));
+                double pTEMP = 2000 + ((dT * TEMPSENS) / (Math.Pow(2, 23)));
 
-                double pOFF = ((OFFT1 * Math.Pow(2, 17)) + ((TCO * tdT) / (Math.Pow(2, 6))));
-                OFF = pOFF;
+                OFF = ((OFFT1 * Math.Pow(2, 17)) + ((TCO * dT) / (Math.Pow(2, 6))));
 
-                double pSENS = ((SENST1 * Math.Pow(2, 16)) + ((TCS * tdT) / (Math.Pow(2, 7))));
-                SENS = pSENS;
+                SENS = ((SENST1 * Math.Pow(2, 16)) + ((TCS * dT) / (Math.Pow(2, 7))));
 
                 // 2nd order temperature compensation (MS5803 2nd order algorithm)
                 if (pTEMP > 2000)
@@ -234,14 +231,11 @@ namespace MS5803_02BA_I2CS
                 }
                 else if (pTEMP <= 2000)
                 {
-                    double pT2 = (dT * dT) / (Math.Pow(2, 31));
-                    T2 = pT2;
+                    T2 = (dT * dT) / (Math.Pow(2, 31));
 
-                    double pOFF2 = 61 * (pTEMP - 2000) * (pTEMP - 2000) / 16;
-                    OFF2 = pOFF2;
+                    OFF2 = 61 * (pTEMP - 2000) * (pTEMP - 2000) / 16;
 
-                    double pSENS2 = (2 * (pTEMP - 2000) * (pTEMP - 2000));
-                    SENS2 = pSENS2;
+                    SENS2 = (2 * (pTEMP - 2000) * (pTEMP - 2000));
 
                     if (pTEMP < -1500)
                     {
@@ -252,9 +246,9 @@ namespace MS5803_02BA_I2CS
 
                 double dTEMP = pTEMP - T2;
 
-                OFF = pOFF - OFF2;
+                OFF = OFF - OFF2;
 
-                SENS = pSENS - SENS2;
+                SENS = SENS - SENS2;
 
                 // The bracketed value is in hundredths of a mbar, and the 0.01 factor turns it
                 // into mbar.
